@@ -1,0 +1,10 @@
+using Model;
+using System.Web;
+
+namespace Elvevan.Models
+{
+    public class NewsL
+    {
+        public string m { get; set; }
+    }
+}
