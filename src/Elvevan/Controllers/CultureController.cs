@@ -26,7 +26,7 @@ namespace Elvevan.Controllers
             var AppId = System.Configuration.ConfigurationManager.AppSettings["AppId"];
             var AppSecret = System.Configuration.ConfigurationManager.AppSettings["AppSecret"];
             //小程序登录凭证
-            Uri uri = new Uri("https://api.weixin.qq.com/sns/jscode2session?appid=" + AppId + "&secret=" + AppSecret + "&js_code=" + code + "&grant_type=authorization_code");
+            Uri uri = new Uri(System.Configuration.ConfigurationManager.AppSettings["WeiXinApi"] + "/sns/jscode2session?appid=" + AppId + "&secret=" + AppSecret + "&js_code=" + code + "&grant_type=authorization_code");
             string Login = weixin.GetMethod(uri);
             //把json字符串转模型
             weixin = JsonConvert.DeserializeObject<WeiXin>(Login);
