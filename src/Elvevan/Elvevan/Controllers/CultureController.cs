@@ -62,12 +62,12 @@ namespace Elvevan.Controllers
                     if (searchName != "" && searchName != null && searchInfo == "1")
                     {
                         //searchName必须是对象的属性名  
-                        list = db.News.Where(pr.Compile()).Skip(pageSize * (pageIndex - 1)).Take(pageSize).AsQueryable().OrderBy(searchName, true).ToList();
+                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(searchName, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                     }
                     if (searchName != "" && searchName != null && searchInfo == "0")
                     {
                         //searchName必须是对象的属性名  
-                        list = db.News.Where(pr.Compile()).Skip(pageSize * (pageIndex - 1)).Take(pageSize).AsQueryable().OrderBy(searchName, false).ToList();
+                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(searchName, false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                     }
                 }
                 else

@@ -98,12 +98,12 @@ namespace Elvevan.Controllers
                             //Order倒叙
                             if (Order != "" && Order != null && Asc == "1")
                             {
-                                Signup = db.News.Where(query.Compile()).Skip(pageSize * (pageIndex - 1)).Take(pageSize).AsQueryable().OrderBy(Order, true).ToList();
+                                Signup = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                             }
                             //Order升序
                             if (Order != "" && Order != null && Asc == "0")
                             {
-                                Signup = db.News.Where(query.Compile()).Skip(pageSize * (pageIndex - 1)).Take(pageSize).AsQueryable().OrderBy(Order, false).ToList();
+                                Signup = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                             }
 
                         }

@@ -55,11 +55,11 @@ namespace Elvevan.Controllers
                 {
                     if (Order != "" && Order != null && Asc == "1")
                     {
-                        os = db.News.Where(predicate.Compile()).Skip(pageSize * (pageIndex - 1)).Take(pageSize).AsQueryable().OrderBy(Order, true).ToList();
+                        os = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                     }
                     if (Order != "" && Order != null && Asc == "0")
                     {
-                        os = db.News.Where(predicate.Compile()).Skip(pageSize * (pageIndex - 1)).Take(pageSize).AsQueryable().OrderBy(Order,false).ToList();
+                        os = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order,false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                     }
                 }
                 else
