@@ -38,8 +38,10 @@ namespace NpgsqlEF6
 
         static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
 
+        static string Table(DbScanExpression scan) => Quote(scan.Target.Table ?? scan.Target.Name);
+
         string From(DbExpressionBinding binding) =>
-            (binding.Expression is DbScanExpression scan ? Quote(scan.Target.Table ?? scan.Target.Name) : "(" + Sql(binding.Expression) + ")")
+            (binding.Expression is DbScanExpression scan ? Table(scan) : "(" + Sql(binding.Expression) + ")")
             + " AS " + Quote(binding.VariableName);
 
         string Columns(DbExpression projection)
@@ -60,7 +62,7 @@ namespace NpgsqlEF6
             switch (e)
             {
                 case DbScanExpression scan:
-                    return "SELECT * FROM " + Quote(scan.Target.Table ?? scan.Target.Name);
+                    return "SELECT * FROM " + Table(scan);
                 case DbFilterExpression filter:
                     return "SELECT * FROM " + From(filter.Input) + " WHERE " + Sql(filter.Predicate);
                 case DbProjectExpression project:
