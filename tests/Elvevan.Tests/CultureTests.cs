@@ -6,8 +6,7 @@ namespace Elvevan.Tests;
 
 /// <summary>
 /// The jobs of /api/Culture, as JSON POSTs to the site that nginx and fastcgi-mono-server4 serve (./run.sh test starts it).
-/// Each test keeps to rows of its own content category, made of the digits 6-8 so that GetList's substring match
-/// of the Sys_CoID list meets no other test's rows.
+/// Each test keeps to rows of its own content category, seven random digits 6-8.
 /// </summary>
 public class CultureTests
 {
@@ -112,6 +111,7 @@ public class CultureTests
         var c = await Row(first, "c", day: 2, isTop: 1);
         var d = await Row(first, "d", day: 4);
         await Row(first, "hidden", newsState: 0, day: 5);
+        await Row(first / 10, "of a category whose digits are in the list", day: 6);
         var list = first + "," + second;
 
         Assert.Equal(new[] { b, c, a, d }, Ids(await Post("GetList", new { Sys_CoID = list, Order = "NewsAddTime", Asc = "1" })));
@@ -124,14 +124,19 @@ public class CultureTests
     [Fact]
     public async Task GetUserList_gives_the_list_with_the_users_marks_paged_after_sorting()
     {
-        var (mds, openid, _) = await Login();
+        var (mds, openid, user) = await Login();
         var category = NewCategory();
         var item = await Row(category, "later", day: 9);
         await Row(category, "earlier", day: 2);
-        var answer = await Post("GetUserList", new { Mds = mds, openid, Sys_CoID = category.ToString(), Order = "NewsAddTime", Asc = "1", pageIndex = 2, pageSize = 1 });
+        await Row(category / 10, "of a category whose digits are in the list", day: 5);
+        var body = new { Mds = mds, openid, Sys_CoID = category.ToString(), Order = "NewsAddTime", Asc = "1", pageIndex = 2, pageSize = 1 };
+        var answer = await Post("GetUserList", body);
         Assert.Equal(200, Code(answer));
         Assert.Equal(new[] { item }, Ids(answer));
         Assert.False(answer.GetProperty("Entity")[0].GetProperty("BigAccess").GetBoolean());
+
+        await Sql("DELETE FROM \"News\" WHERE \"NewsID\" = $1", user);
+        Assert.Equal(new[] { item }, Ids(await Post("GetUserList", body)));
     }
 
     [Fact]
@@ -175,20 +180,22 @@ public class CultureTests
     }
 
     [Fact]
-    public async Task DeleteMessage_deletes_the_listed_rows_of_that_Sys_CoID_and_nothing_without_a_user_row()
+    public async Task DeleteMessage_deletes_the_users_listed_rows_of_that_Sys_CoID_and_nothing_without_a_user_row()
     {
         var (mds, openid, user) = await Login();
         var category = NewCategory();
-        var first = await Row(category, "first");
-        var second = await Row(category, "second");
-        var kept = await Row(category, "kept");
-        var body = new { Mds = mds, openid, Sys_CoID = category.ToString(), Array = $"[{first},{second}]" };
+        var first = await Row(category, "first", typeId: user);
+        var second = await Row(category, "second", typeId: user);
+        var kept = await Row(category, "kept", typeId: user);
+        var others = await Row(category, "someone else's", typeId: user + 100000);
+        var body = new { Mds = mds, openid, Sys_CoID = category.ToString(), Array = $"[{first},{second},{others},{kept}0]" };
 
         Assert.Equal(200, Code(await Post("DeleteMessage", body)));
-        Assert.Equal(kept, (int)await Sql("SELECT \"NewsID\" FROM \"News\" WHERE \"Sys_CoID\" = $1", category));
+        Assert.Equal(2L, await Count("\"Sys_CoID\" = $1", category));
+        Assert.Equal(2L, await Count("\"NewsID\" IN ($1, $2)", kept, others));
 
         await Sql("DELETE FROM \"News\" WHERE \"NewsID\" = $1", user);
         await Post("DeleteMessage", body with { Array = $"[{kept}]" });
-        Assert.Equal(1L, await Count("\"Sys_CoID\" = $1", category));
+        Assert.Equal(2L, await Count("\"Sys_CoID\" = $1", category));
     }
 }

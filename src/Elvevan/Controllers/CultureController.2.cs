@@ -37,7 +37,7 @@ namespace Elvevan.Controllers
             int pageIndex = 0;
             int pageSize = 0;
             int g = 0;
-            News newsopenid = db.News.Where(u => u.NewsTitle == openid).FirstOrDefault();
+            News newsopenid = db.News.Where(u => u.NewsTitle == openid).FirstOrDefault() ?? new News();
             if (obj.pageIndex != null && obj.pageSize != null)
             {
                 pageIndex = obj.pageIndex;

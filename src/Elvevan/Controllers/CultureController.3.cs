@@ -30,7 +30,7 @@ namespace Elvevan.Controllers
             string rd = string.Empty;
             string EncryptStr = common.Encrypt.DecryptorData(Convert.ToString(obj.Mds));//验证信息
             string Sys_CoID = obj.Sys_CoID;                                      //院校ID
-            string array = obj.Array;                                            //ID
+            string[] array = Convert.ToString(obj.Array).Trim('[', ']').Split(',');                                            //ID
             string openid = obj.openid;                                          //openid
             try
             {
@@ -40,8 +40,9 @@ namespace Elvevan.Controllers
                     {
                         //删除公告和政策信息
                         var names = db.News.Where(u => u.NewsTitle == openid && u.Sys_CoID == 33).FirstOrDefault();
+                        int owner = names == null ? 0 : names.NewsID;
                         List<News> listnew = new List<News>();
-                        listnew = db.News.Where(u => u.Sys_CoID.ToString() == Sys_CoID && array.Contains(u.NewsID.ToString())).ToList();
+                        listnew = db.News.Where(u => u.Sys_CoID.ToString() == Sys_CoID && array.Contains(u.NewsID.ToString()) && u.TypeID == owner).ToList();
                         if (names != null)
                         {
                             db.News.RemoveRange(listnew);

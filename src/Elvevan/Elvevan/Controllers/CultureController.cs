@@ -42,7 +42,7 @@ namespace Elvevan.Controllers
             {
                 if (Sys_CoID.Split(',').Length > 0)
                 {
-                    pr = PredicateBuilder.And<News>(pr, u => Sys_CoID.Contains(u.Sys_CoID.ToString()));
+                    pr = PredicateBuilder.And<News>(pr, u => Sys_CoID.Split(',').Contains(u.Sys_CoID.ToString()));
                 }
                 else
                 {

@@ -39,7 +39,7 @@ namespace Elvevan.Controllers
             int IsTop = 0;
 
             //获取文化类型信息
-            News newsopenid = db.News.Where(u => u.NewsTitle == openid).FirstOrDefault();
+            News newsopenid = db.News.Where(u => u.NewsTitle == openid).FirstOrDefault() ?? new News();
 
             if (obj.pageIndex != null && obj.pageSize != null)
             {
@@ -76,7 +76,7 @@ namespace Elvevan.Controllers
                         if (Sys_CoID.Split(',').Length > 0)
                         {
 
-                            query = query.And(u => Sys_CoID.Contains(u.Sys_CoID.ToString()));
+                            query = query.And(u => Sys_CoID.Split(',').Contains(u.Sys_CoID.ToString()));
                         }
                         else
                         {
