@@ -1,23 +1,26 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
 namespace common
 {
     /// <summary>
-    /// 加密/解密（AES，Base64 文本）
+    /// 加密/解密（AES，Base64 文本，每次随机 IV 置于密文前）
     /// </summary>
     public static class Encrypt
     {
-        private static readonly byte[] Key = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("Elvevan.Culture"));
-        private static readonly byte[] IV = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("Elvevan.Culture"));
+        /// <summary>
+        /// 密钥随进程生成：令牌只在本进程的登录缓存中有效
+        /// </summary>
+        private static readonly byte[] Key = Aes.Create().Key;
 
         public static string EncryptData(string text)
         {
             using (var aes = Aes.Create())
             {
                 byte[] data = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(aes.CreateEncryptor(Key, IV).TransformFinalBlock(data, 0, data.Length));
+                return Convert.ToBase64String(aes.IV.Concat(aes.CreateEncryptor(Key, aes.IV).TransformFinalBlock(data, 0, data.Length)).ToArray());
             }
         }
 
@@ -31,7 +34,7 @@ namespace common
                 using (var aes = Aes.Create())
                 {
                     byte[] data = Convert.FromBase64String(text);
-                    return Encoding.UTF8.GetString(aes.CreateDecryptor(Key, IV).TransformFinalBlock(data, 0, data.Length));
+                    return Encoding.UTF8.GetString(aes.CreateDecryptor(Key, data.Take(16).ToArray()).TransformFinalBlock(data, 16, data.Length - 16));
                 }
             }
             catch (Exception)
