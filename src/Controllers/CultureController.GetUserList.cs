@@ -30,7 +30,7 @@ namespace Elvevan.Controllers
             string Sys_CoID = obj.Sys_CoID;//院校
             string NewsState = obj.NewsState;
             string Order = obj.Order;
-            string Asc = obj.Asc; ;
+            string Asc = obj.Asc;
             string openid = obj.openid;
             int pageIndex = 0;
             int pageSize = 0;
@@ -59,7 +59,7 @@ namespace Elvevan.Controllers
             }
 
             var query = PredicateBuilder.True<News>();
-            List<News> Signup = new List<News>();
+            List<News> list = new List<News>();
             string json = string.Empty;
             try
             {
@@ -90,20 +90,19 @@ namespace Elvevan.Controllers
 
                         query = query.And(u => u.NewsState == 1);
 
-                        var txt1 = db.News.Where(p => p.TypeID == newsopenid.NewsID && p.Sys_CoID == 40).ToList();//置顶
-                        List<News> murex = new List<News>();
+                        var collected = db.News.Where(p => p.TypeID == newsopenid.NewsID && p.Sys_CoID == 40).ToList();//收藏
 
                         if (pageIndex != 0 && pageSize != 0)
                         {
                             //Order倒叙
                             if (Order != "" && Order != null && Asc == "1")
                             {
-                                Signup = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
+                                list = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                             }
                             //Order升序
                             if (Order != "" && Order != null && Asc == "0")
                             {
-                                Signup = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
+                                list = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                             }
 
                         }
@@ -112,19 +111,19 @@ namespace Elvevan.Controllers
                             //Order倒叙
                             if (Order != "" && Order != null && Asc == "1")
                             {
-                                Signup = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, true).ToList();
+                                list = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, true).ToList();
 
 
                             }
                             //Order顺序
                             if (Order != "" && Order != null && Asc == "0")
                             {
-                                Signup = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, false).ToList();
+                                list = db.News.Where(query.Compile()).AsQueryable().OrderBy(Order, false).ToList();
                             }
                         }
-                        var Extendert =
-                        from x in Signup
-                        join y in txt1 on x.NewsID.ToString() equals y.Address into g2
+                        var items =
+                        from x in list
+                        join y in collected on x.NewsID.ToString() equals y.Address into g2
                         from z in g2.DefaultIfEmpty(new News())
                         select new
                         {
@@ -144,10 +143,10 @@ namespace Elvevan.Controllers
 
 
 
-                        if (Extendert != null)
+                        if (items != null)
                         {
                             List<object> entity = new List<object>();
-                            foreach (var item in Extendert)
+                            foreach (var item in items)
                             {
                                 entity.Add(item);
                             }
