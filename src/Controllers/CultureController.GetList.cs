@@ -18,8 +18,8 @@ namespace Elvevan.Controllers
         {
             string Sys_CoID = obj.Sys_CoID;
             string NewsState = obj.NewsState;
-            string searchName = obj.Order;
-            string searchInfo = obj.Asc;
+            string Order = obj.Order;
+            string Asc = obj.Asc;
             string NewsID = obj.NewsID;
             int pageIndex = 0;
             int pageSize = 0;
@@ -59,28 +59,28 @@ namespace Elvevan.Controllers
                 pr = PredicateBuilder.And<News>(pr, u => u.NewsState == 1);
                 if (pageIndex != 0 && pageSize != 0)
                 {
-                    if (searchName != "" && searchName != null && searchInfo == "1")
+                    if (Order != "" && Order != null && Asc == "1")
                     {
-                        //searchName必须是对象的属性名  
-                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(searchName, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
+                        //Order必须是对象的属性名  
+                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(Order, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                     }
-                    if (searchName != "" && searchName != null && searchInfo == "0")
+                    if (Order != "" && Order != null && Asc == "0")
                     {
-                        //searchName必须是对象的属性名  
-                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(searchName, false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
+                        //Order必须是对象的属性名  
+                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(Order, false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                     }
                 }
                 else
                 {
-                    if (searchName != "" && searchName != null && searchInfo == "1")
+                    if (Order != "" && Order != null && Asc == "1")
                     {
-                        //searchName必须是对象的属性名  
-                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(searchName, true).ToList();
+                        //Order必须是对象的属性名  
+                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(Order, true).ToList();
                     }
-                    if (searchName != "" && searchName != null && searchInfo == "0")
+                    if (Order != "" && Order != null && Asc == "0")
                     {
-                        //searchName必须是对象的属性名  
-                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(searchName, false).ToList();
+                        //Order必须是对象的属性名  
+                        list = db.News.Where(pr.Compile()).AsQueryable().OrderBy(Order, false).ToList();
                     }
                 }
                 if (list.Count > 0)

@@ -39,8 +39,8 @@ namespace Elvevan.Controllers
 
             #region 条件拼接
             var predicate = common.PredicateBuilder.True<News>();
-            List<News> os = new List<News>();
-            List<News> os2 = new List<News>();
+            List<News> list = new List<News>();
+            List<News> entries = new List<News>();
             string Json = string.Empty;
             #endregion
             try
@@ -55,39 +55,39 @@ namespace Elvevan.Controllers
                 {
                     if (Order != "" && Order != null && Asc == "1")
                     {
-                        os = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
+                        list = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order, true).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                     }
                     if (Order != "" && Order != null && Asc == "0")
                     {
-                        os = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order,false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
+                        list = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order,false).Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                     }
                 }
                 else
                 {
                     if (Order != "" && Order != null && Asc == "1")
                     {
-                        os = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order, true).ToList();
+                        list = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order, true).ToList();
                     }
                     if (Order != "" && Order != null && Asc == "0")
                     {
-                        os = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order, false).ToList();
+                        list = db.News.Where(predicate.Compile()).AsQueryable().OrderBy(Order, false).ToList();
                     }
 
                 }
 
-                os2 = db.News.Where(u => u.Sys_CoID == 49).ToList();
+                entries = db.News.Where(u => u.Sys_CoID == 49).ToList();
                 
 
-                List<object> obj1= new List<object>();
-                foreach (var item in os)
+                List<object> entity= new List<object>();
+                foreach (var item in list)
                 {
-                    List<NewsVO> obj2= new List<NewsVO>();
-                    foreach (var item2 in os2.Where(u=>u.TypeID==item.NewsID).ToList())
+                    List<NewsVO> newsList= new List<NewsVO>();
+                    foreach (var item2 in entries.Where(u=>u.TypeID==item.NewsID).ToList())
                     {
-                        obj2.Add(new NewsVO(item2));
+                        newsList.Add(new NewsVO(item2));
                     };
-                    var obj3 = new { NewsID = item.NewsTitle, NewsList = obj2 };
-                    obj1.Add(obj3);
+                    var month = new { NewsID = item.NewsTitle, NewsList = newsList };
+                    entity.Add(month);
                 }
 
 
@@ -95,13 +95,13 @@ namespace Elvevan.Controllers
 
 
                 #region 返回结果
-                if (os.Count > 0)
+                if (list.Count > 0)
                 {
                     Json = Newtonsoft.Json.JsonConvert.SerializeObject(new common.ResponseMessage()
                     {
                         StausCode = common.StausCode.Sucess,
                         Message = "请求成功",
-                        Entity = obj1
+                        Entity = entity
                     });
                 }
                 else
