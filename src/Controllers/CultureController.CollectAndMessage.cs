@@ -19,36 +19,36 @@ namespace Elvevan.Controllers
         public HttpResponseMessage Collect(dynamic obj)
         {
             string result = String.Empty;
-            string openid = Encrypt.DecryptorData(Convert.ToString(obj.Mds));
+            string mds = Encrypt.DecryptorData(Convert.ToString(obj.Mds));
             string Sys_CoID = Convert.ToString(obj.Sys_CoID);
             string NewsID = Convert.ToString(obj.NewsID);
-            string openid2 = Convert.ToString(obj.openid);
+            string openid = Convert.ToString(obj.openid);
             string IsDel = Convert.ToString(obj.IsDel);
             try
             {
-                if (HttpContext.Current.Cache.Get(openid2) != null)
+                if (HttpContext.Current.Cache.Get(openid) != null)
                 {
-                    if (openid != "" && openid == HttpContext.Current.Cache.Get(openid2).ToString())
+                    if (mds != "" && mds == HttpContext.Current.Cache.Get(openid).ToString())
                     {
                         if (IsDel=="0")
                         {
-                            News newsopenid = db.News.Where(u => u.NewsTitle == openid2).FirstOrDefault();
-                            News newss = db.News.Where(u => u.NewsID.ToString() == NewsID).FirstOrDefault();
-                            if (db.News.Where(u=>u.Sys_CoID==40&&u.NewsTitle.ToString()==newss.NewsTitle&&u.TypeID==newsopenid.NewsID).FirstOrDefault()==null)
+                            News newsopenid = db.News.Where(u => u.NewsTitle == openid).FirstOrDefault();
+                            News item = db.News.Where(u => u.NewsID.ToString() == NewsID).FirstOrDefault();
+                            if (db.News.Where(u=>u.Sys_CoID==40&&u.NewsTitle==item.NewsTitle&&u.TypeID==newsopenid.NewsID).FirstOrDefault()==null)
                             {
                                 news.Sys_CoID = 40;
                                 news.NewsState = 1;
                                 news.TypeID = newsopenid.NewsID;
                                 news.NewsAuthor = newsopenid.NewsTags;
                                 news.IsTop = Convert.ToInt32(Sys_CoID);
-                                news.Address = newss.NewsID.ToString();
-                                news.NewsTitle = newss.NewsTitle;
-                                news.NewsAccess = newss.NewsAccess;
-                                news.NewsContent = newss.NewsContent;
-                                news.Image = newss.Image;
-                                news.NewsTags = newss.NewsTags;
-                                news.Name = newss.Name;
-                                news.NewsAddTime = newss.NewsAddTime;
+                                news.Address = item.NewsID.ToString();
+                                news.NewsTitle = item.NewsTitle;
+                                news.NewsAccess = item.NewsAccess;
+                                news.NewsContent = item.NewsContent;
+                                news.Image = item.Image;
+                                news.NewsTags = item.NewsTags;
+                                news.Name = item.Name;
+                                news.NewsAddTime = item.NewsAddTime;
                                 db.News.Add(news);
                                 db.SaveChanges();
                                 result = JsonConvert.SerializeObject(new ResponseMessage
@@ -59,9 +59,9 @@ namespace Elvevan.Controllers
                         }
                         else
                         {
-                            News newsopenid = db.News.Where(u => u.NewsTitle == openid2).FirstOrDefault();
-                            News newss = db.News.Where(u => u.NewsID.ToString() == NewsID).FirstOrDefault();
-                            News z = db.News.Where(u => u.Sys_CoID == 40 && u.NewsTitle.ToString() == newss.NewsTitle&&u.TypeID==newsopenid.NewsID).FirstOrDefault();
+                            News newsopenid = db.News.Where(u => u.NewsTitle == openid).FirstOrDefault();
+                            News item = db.News.Where(u => u.NewsID.ToString() == NewsID).FirstOrDefault();
+                            News z = db.News.Where(u => u.Sys_CoID == 40 && u.NewsTitle == item.NewsTitle&&u.TypeID==newsopenid.NewsID).FirstOrDefault();
                             db.News.Remove(z);
                             db.SaveChanges();
                             result = JsonConvert.SerializeObject(new ResponseMessage
@@ -111,22 +111,22 @@ namespace Elvevan.Controllers
         public HttpResponseMessage Message(dynamic obj)
         {
             string result = String.Empty;
-            string openid = Encrypt.DecryptorData(Convert.ToString(obj.Mds));
+            string mds = Encrypt.DecryptorData(Convert.ToString(obj.Mds));
             string NewsContent = Convert.ToString(obj.NewsContent);
-            string openid2 = Convert.ToString(obj.openid);
+            string openid = Convert.ToString(obj.openid);
             try
             {
-                if (HttpContext.Current.Cache.Get(openid2) != null)
+                if (HttpContext.Current.Cache.Get(openid) != null)
                 {
-                    if (openid != "" && openid == HttpContext.Current.Cache.Get(openid2).ToString())
+                    if (mds != "" && mds == HttpContext.Current.Cache.Get(openid).ToString())
                     {
-                        News zT = db.News.Where(u => u.NewsTitle == openid2 && u.Sys_CoID == 33).FirstOrDefault();
-                        if (zT != null)
+                        News newsopenid = db.News.Where(u => u.NewsTitle == openid && u.Sys_CoID == 33).FirstOrDefault();
+                        if (newsopenid != null)
                         {
                             news2.Sys_CoID = 41;
                             news2.NewsState = 1;
-                            news2.TypeID = zT.NewsID;
-                            news2.NewsTags = zT.NewsTags;
+                            news2.TypeID = newsopenid.NewsID;
+                            news2.NewsTags = newsopenid.NewsTags;
                             news2.NewsContent = NewsContent;
                             news2.NewsAddTime = DateTime.Now;
                             db.News.Add(news2);
