@@ -27,15 +27,15 @@ namespace Elvevan.Controllers
             var AppSecret = System.Configuration.ConfigurationManager.AppSettings["AppSecret"];
             //小程序登录凭证
             Uri uri = new Uri(System.Configuration.ConfigurationManager.AppSettings["WeiXinApi"] + "/sns/jscode2session?appid=" + AppId + "&secret=" + AppSecret + "&js_code=" + code + "&grant_type=authorization_code");
-            string Login = weixin.GetMethod(uri);
+            string response = weixin.GetMethod(uri);
             //把json字符串转模型
-            weixin = JsonConvert.DeserializeObject<WeiXin>(Login);
+            weixin = JsonConvert.DeserializeObject<WeiXin>(response);
             try
             {
                 if (!string.IsNullOrWhiteSpace(weixin.openid) && !string.IsNullOrWhiteSpace(weixin.session_key))
                 {
                     //判断数据库中是否存在openid
-                    if (db.News.Where(u => u.NewsTitle.ToString() == weixin.openid).FirstOrDefault() == null)
+                    if (db.News.Where(u => u.NewsTitle == weixin.openid).FirstOrDefault() == null)
                     {
                         //添加openid
                         news.Sys_CoID = 33;
@@ -46,10 +46,10 @@ namespace Elvevan.Controllers
                         db.News.Add(news);
                         db.SaveChanges();
                     }
-                    rd = weixin.openid + weixin.session_key;
-                    var openid = Encrypt.EncryptData(weixin.openid + weixin.session_key);
-                    HttpContext.Current.Cache.Insert(weixin.openid, rd);
-                    json = JsonConvert.SerializeObject(new ResponseMessage { StausCode = StausCode.成功, Message = "成功登录", Entity = openid, Openid = weixin.openid });
+                    session = weixin.openid + weixin.session_key;
+                    var token = Encrypt.EncryptData(weixin.openid + weixin.session_key);
+                    HttpContext.Current.Cache.Insert(weixin.openid, session);
+                    json = JsonConvert.SerializeObject(new ResponseMessage { StausCode = StausCode.成功, Message = "成功登录", Entity = token, Openid = weixin.openid });
 
                 }
                 else

@@ -30,7 +30,7 @@ namespace Elvevan.Controllers
         {
             string mds = Encrypt.DecryptorData(Convert.ToString(obj.Mds));
             string Sys_CoID = obj.Sys_CoID;
-            string title = obj.NewsState;
+            string NewsState = obj.NewsState;
             string order = obj.Order;
             string ascSort = obj.Asc;   //升序：1，降序：0
             string openid = obj.openid;     //加密openid（模拟登陆）

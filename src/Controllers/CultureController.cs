@@ -14,7 +14,7 @@ namespace Elvevan.Controllers
     public partial class CultureController : ApiController
     {
         private db_ElvevanEntities db = new db_ElvevanEntities();
-        protected string rd = string.Empty;
+        protected string session = string.Empty;
         private common.WeiXin weixin = new common.WeiXin();
         private News news = new News();
         private News news2 = new News();
@@ -28,7 +28,7 @@ namespace Elvevan.Controllers
         public HttpResponseMessage DeleteMessage(dynamic obj)
         {
             string rd = string.Empty;
-            string EncryptStr = common.Encrypt.DecryptorData(Convert.ToString(obj.Mds));//验证信息
+            string mds = common.Encrypt.DecryptorData(Convert.ToString(obj.Mds));//验证信息
             string Sys_CoID = obj.Sys_CoID;                                      //院校ID
             string[] array = Convert.ToString(obj.Array).Trim('[', ']').Split(',');                                            //ID
             string openid = obj.openid;                                          //openid
@@ -36,14 +36,14 @@ namespace Elvevan.Controllers
             {
                 if (HttpContext.Current.Cache.Get(openid) != null)
                 {
-                    if (EncryptStr != "" && EncryptStr == HttpContext.Current.Cache.Get(openid).ToString())
+                    if (mds != "" && mds == HttpContext.Current.Cache.Get(openid).ToString())
                     {
                         //删除公告和政策信息
-                        var names = db.News.Where(u => u.NewsTitle == openid && u.Sys_CoID == 33).FirstOrDefault();
-                        int owner = names == null ? 0 : names.NewsID;
+                        var newsopenid = db.News.Where(u => u.NewsTitle == openid && u.Sys_CoID == 33).FirstOrDefault();
+                        int owner = newsopenid == null ? 0 : newsopenid.NewsID;
                         List<News> listnew = new List<News>();
                         listnew = db.News.Where(u => u.Sys_CoID.ToString() == Sys_CoID && array.Contains(u.NewsID.ToString()) && u.TypeID == owner).ToList();
-                        if (names != null)
+                        if (newsopenid != null)
                         {
                             db.News.RemoveRange(listnew);
                             db.SaveChanges();
