@@ -34,7 +34,7 @@ namespace common
                 using (var aes = Aes.Create())
                 {
                     byte[] data = Convert.FromBase64String(text);
-                    return Encoding.UTF8.GetString(aes.CreateDecryptor(Key, data.Take(16).ToArray()).TransformFinalBlock(data, 16, data.Length - 16));
+                    return Encoding.UTF8.GetString(aes.CreateDecryptor(Key, data.Take(aes.IV.Length).ToArray()).TransformFinalBlock(data, aes.IV.Length, data.Length - aes.IV.Length));
                 }
             }
             catch (Exception)
