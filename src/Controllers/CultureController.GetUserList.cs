@@ -127,7 +127,7 @@ namespace Elvevan.Controllers
                         from z in g2.DefaultIfEmpty(new News())
                         select new
                         {
-                            NewsID = Convert.ToInt32(x.NewsID),
+                            NewsID = x.NewsID,
                             Sys_CoID = Convert.ToInt32(x.Sys_CoID),
                             NewsState = Convert.ToInt32(x.NewsState),
                             NewsTitle = HttpUtility.HtmlDecode(x.NewsTitle),

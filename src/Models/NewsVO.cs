@@ -30,7 +30,7 @@ namespace Elvevan.Models
         public NewsVO(Model.News newsl)
         {
 
-            NewsID = Convert.ToInt32(newsl.NewsID);
+            NewsID = newsl.NewsID;
             Sys_CoID = Convert.ToInt32(newsl.Sys_CoID);
             NewsState = Convert.ToInt32(newsl.NewsState);
             NewsTitle = System.Web.HttpUtility.HtmlDecode(newsl.NewsTitle);
